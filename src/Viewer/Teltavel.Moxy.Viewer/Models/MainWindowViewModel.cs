@@ -1,6 +1,7 @@
 using System;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using Avalonia.Controls.Templates;
 using Avalonia.Controls.Shapes;
 using Avalonia.Controls;
@@ -54,9 +55,9 @@ namespace Teltavel.Moxy.Viewer
 
 		private int kernelBufferSize;
 
-		private ReactiveCommand okCommand;
-		private ReactiveCommand cancelCommand;
-		private ReactiveCommand applyCommand;
+		private ICommand okCommand;
+		private ICommand cancelCommand;
+		private ICommand applyCommand;
 		private bool isUpdated;
 
 		#endregion Properties
@@ -83,7 +84,7 @@ namespace Teltavel.Moxy.Viewer
 				{
 					Globals.ExecuteOnGuiThread(() =>
 					{
-						Globals.StatusWindow = new StatusWindow();
+						Globals.StatusWindow ??= new StatusWindow();
 						Globals.StatusWindow.Show();
 						OnPropertyChanged("IsConnectionStatusShown");
 					});
@@ -143,7 +144,7 @@ namespace Teltavel.Moxy.Viewer
 			}
 		}
 
-		public ReactiveCommand OkButtonCommand
+		public ICommand OkButtonCommand
 		{
 			get => okCommand ?? (okCommand = ReactiveCommand.Create(
                 (() =>
@@ -170,7 +171,7 @@ namespace Teltavel.Moxy.Viewer
             );
         }
 
-		public ReactiveCommand CancelButtonCommand
+		public ICommand CancelButtonCommand
 		{
 			get => cancelCommand ?? (cancelCommand = ReactiveCommand.Create(
 				(() =>
@@ -185,7 +186,7 @@ namespace Teltavel.Moxy.Viewer
 				);
 		}
 
-		public ReactiveCommand ApplyButtonCommand
+		public ICommand ApplyButtonCommand
         {
 			get => applyCommand ?? (applyCommand = ReactiveCommand.Create(
 				UpdateToSourceAsync,

@@ -25,9 +25,9 @@ namespace Teltavel.Moxy.Viewer
 			Position = new PixelPoint((int)(Screens.Primary.Bounds.Center.X - Width / 2), 0);
 		}
 
-		protected override void HandleClosed()
+		protected override void OnClosed(EventArgs e)
 		{
-			base.HandleClosed();
+			base.OnClosed(e);
 			if (!Globals.IsShuttingDown)
 				Globals.MainWindow.ViewModel.IsConnectionStatusShown = false;
 		}
