@@ -1,0 +1,41 @@
+using System.Linq;
+using System.Net.NetworkInformation;
+using NLog;
+
+namespace Teltavel.Moxy.Viewer
+{
+	public static class MainApplication
+	{
+		private static readonly Logger logger = LogManager.GetCurrentClassLogger();
+
+		public static bool IsBrowserOpened { get; set; }
+
+		public static int UserConnectionCount
+		{
+			get
+			{
+				try
+				{
+					return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+						.Count(c => c.State == TcpState.Established && c.LocalEndPoint.Port == ViewerConfig.Port);
+				}
+				catch (NetworkInformationException)
+				{
+					return -1;
+				}
+			}
+		}
+
+		public static void Start()
+		{
+			ViewerEngine.Start(ViewerConfig.Port, ViewerConfig.KernelBufferSize);
+			logger.Info("Moxy engine started on port {0} with kernel buffer size {1}", ViewerConfig.Port, ViewerConfig.KernelBufferSize);
+		}
+
+		public static void Stop()
+		{
+			ViewerEngine.Stop();
+			logger.Info("Moxy engine stopped");
+		}
+	}
+}
