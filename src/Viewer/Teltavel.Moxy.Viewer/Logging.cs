@@ -6,7 +6,7 @@ namespace Teltavel.Moxy.Viewer
 	public static class Logging
 	{
 		static Logging()
-			=> LogManager.Setup().LoadConfiguration(builder => builder.ForLogger().WriteToFile(Path.Combine(Path.GetDirectoryName(ViewerConfig.UserConfigPath), "viewer.log")));
+			=> LogManager.Setup().LoadConfiguration(builder => builder.ForLogger().WriteToFile(Path.ChangeExtension(ViewerConfig.UserConfigPath, "log")));
 
 		public static LogLevel Level
 		{

@@ -9,7 +9,7 @@ namespace Teltavel.Moxy.Viewer
 	{
 		public static string MachineConfigPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Moxy", "viewer.json");
 
-		public static string UserConfigPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Moxy", "viewer.json");
+		public static string UserConfigPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Moxy", "viewer.json");
 
 		public static bool IsRunningAsService
 		{
