@@ -8,6 +8,8 @@ namespace Teltavel.Moxy.Viewer
 	{
 		private static readonly Logger logger = LogManager.GetCurrentClassLogger();
 
+		private static int port;
+
 		public static bool IsBrowserOpened { get; set; }
 
 		public static int UserConnectionCount
@@ -17,7 +19,7 @@ namespace Teltavel.Moxy.Viewer
 				try
 				{
 					return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
-						.Count(c => c.State == TcpState.Established && c.LocalEndPoint.Port == ViewerConfig.Port);
+						.Count(c => c.State == TcpState.Established && c.LocalEndPoint.Port == port);
 				}
 				catch (NetworkInformationException)
 				{
@@ -28,8 +30,9 @@ namespace Teltavel.Moxy.Viewer
 
 		public static void Start()
 		{
-			ViewerEngine.Start(ViewerConfig.Port, ViewerConfig.KernelBufferSize);
-			logger.Info("Moxy engine started on port {0} with kernel buffer size {1}", ViewerConfig.Port, ViewerConfig.KernelBufferSize);
+			var bufferSize = ViewerConfig.KernelBufferSize;
+			ViewerEngine.Start(port = ViewerConfig.Port, bufferSize);
+			logger.Info("Moxy engine started on port {0} with kernel buffer size {1}", port, bufferSize);
 		}
 
 		public static void Stop()
