@@ -1,12 +1,6 @@
-using System;
-using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Avalonia.Controls.Templates;
-using Avalonia.Controls.Shapes;
-using Avalonia.Controls;
 using ReactiveUI;
-using Newtonsoft.Json.Linq;
 using NLog;
 
 namespace Teltavel.Moxy.Viewer
